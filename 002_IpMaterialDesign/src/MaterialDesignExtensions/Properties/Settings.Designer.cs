@@ -1,0 +1,18 @@
+using System.Runtime.CompilerServices;
+
+namespace MaterialDesignExtensions.Properties {
+    [CompilerGenerated]
+    [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
+    internal sealed class Settings : System.Configuration.ApplicationSettingsBase {
+        private static Settings defaultInstance = ((Settings)(System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+
+        public Settings() {
+        }
+    }
+}
