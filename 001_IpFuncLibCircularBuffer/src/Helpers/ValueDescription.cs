@@ -1,0 +1,12 @@
+namespace IpFuncLib.Helpers
+{
+    /// <summary>
+    /// A value with the text shown for it.
+    /// </summary>
+    public class ValueDescription
+    {
+        public object Value { get; set; }
+
+        public string Description { get; set; }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Input;
+
+namespace IpFuncLib.Misc
+{
+    /// <summary>
+    /// Command that runs an action; CanExecute asks the optional predicate.
+    /// </summary>
+    public class RelayCommand : ICommand
+    {
+        private readonly Action _execute;
+        private readonly Func<bool> _canExecute;
+
+        /// <summary>
+        /// Without a predicate the command can always execute.
+        /// </summary>
+        public RelayCommand(Action execute, Func<bool> canExecute = null)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        /// <summary>
+        /// Raised only by <see cref="NotifyCanExecuteChanged"/>.
+        /// </summary>
+        public event EventHandler CanExecuteChanged;
+
+        /// <summary>
+        /// True when there is no predicate or the predicate returns true.
+        /// </summary>
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute == null || _canExecute();
+        }
+
+        /// <summary>
+        /// Runs the action; the parameter is ignored.
+        /// </summary>
+        public void Execute(object parameter)
+        {
+            _execute();
+        }
+
+        /// <summary>
+        /// Tells bound controls to ask <see cref="CanExecute"/> again.
+        /// </summary>
+        public void NotifyCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// Command that runs an action with the command parameter converted to <typeparamref name="T"/>.
+    /// </summary>
+    public class RelayCommand<T> : ICommand
+    {
+        private readonly Action<T> _execute;
+
+        public RelayCommand(Action<T> execute)
+        {
+            _execute = execute;
+        }
+
+        /// <summary>
+        /// Never raised; the command can always execute.
+        /// </summary>
+        public event EventHandler CanExecuteChanged;
+
+        /// <summary>
+        /// Always true.
+        /// </summary>
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// A string parameter (as XAML gives it, e.g. an enum member's name) is converted to
+        /// <typeparamref name="T"/>; any other value is cast.
+        /// </summary>
+        public void Execute(object parameter)
+        {
+            if (parameter is string text && typeof(T) != typeof(string))
+                _execute((T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text));
+            else
+                _execute((T)parameter);
+        }
+    }
+}
