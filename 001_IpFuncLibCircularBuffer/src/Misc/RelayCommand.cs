@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Input;
 
 namespace IpFuncLib.Misc
@@ -52,7 +51,7 @@ namespace IpFuncLib.Misc
     }
 
     /// <summary>
-    /// Command that runs an action with the command parameter converted to <typeparamref name="T"/>.
+    /// Command that runs an action with the command parameter as <typeparamref name="T"/>.
     /// </summary>
     public class RelayCommand<T> : ICommand
     {
@@ -77,15 +76,11 @@ namespace IpFuncLib.Misc
         }
 
         /// <summary>
-        /// A string parameter (as XAML gives it, e.g. an enum member's name) is converted to
-        /// <typeparamref name="T"/>; any other value is cast.
+        /// Runs the action with the parameter cast to <typeparamref name="T"/>.
         /// </summary>
         public void Execute(object parameter)
         {
-            if (parameter is string text && typeof(T) != typeof(string))
-                _execute((T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text));
-            else
-                _execute((T)parameter);
+            _execute((T)parameter);
         }
     }
 }

@@ -8,6 +8,7 @@ using Serilog;
 using static System.Math;
 using static Spectr.Functions.MathUtils;
 using Filter = Spectr.Functions.Filter;
+using Log = Serilog.Log;
 
 namespace Spectr.Functions
 {
@@ -244,7 +245,7 @@ namespace Spectr.Functions
         private SpectralComponent[] FindExtremum(Func<double, double, bool> compareFunc)
         {
             Window window = new FftSharp.Windows.Rectangular();
-            _spectrum = Transform.FFTmagnitude(window.Apply(_filtered, false));
+            _spectrum = FFT.Magnitude(FFT.Forward(window.Apply(_filtered, false)));
 
             var maximums = new List<SpectralComponent>();
             const int filterIdx = MaxSpectrIdx;
@@ -556,6 +557,33 @@ namespace Spectr.Functions
         }
 
         /// <summary>
+        /// Finds the reflection from the pile toe: the highest correlation after the first pulse
+        /// (from startIdx + td on) within ±td of the index the spectral length predicts,
+        /// startIdx + CalculateIntegerLength(len). Stores startIdx and that index in result and
+        /// returns the length between them. A window reaching past the correlation array throws
+        /// IndexOutOfRangeException; an empty window gives maxCorrelationIdx -1, on which the
+        /// callers' lookup throws the same.
+        /// </summary>
+        private double CalculateLength(double[] correlation, int startIdx, double len, int td,
+            CorrelationResult result, out int maxCorrelationIdx)
+        {
+            var predictedIdx = startIdx + CalculateIntegerLength(len);
+            var firstIdx = Max(startIdx + td, predictedIdx - td);
+            var lastIdx = predictedIdx + td;
+
+            maxCorrelationIdx = -1;
+            for (var i = firstIdx; i <= lastIdx; i++)
+                if (maxCorrelationIdx < 0 || correlation[i] > correlation[maxCorrelationIdx])
+                {
+                    maxCorrelationIdx = i;
+                }
+
+            result.MiStartIdx = startIdx;
+            result.MiStopIdx = maxCorrelationIdx;
+            return CountToLength(startIdx, maxCorrelationIdx, _velocity, _freq);
+        }
+
+        /// <summary>
         /// Like MakePortraitSignal, but on the integrated signal. It uses a lower threshold and
         /// ends at the first non-positive sample, exclusive.
         /// </summary>
@@ -724,12 +752,12 @@ namespace Spectr.Functions
                 return;
             }
 
-            if (!Transform.IsPowerOfTwo(_filtered.Length))
+            if ((_filtered.Length & (_filtered.Length - 1)) != 0)
             {
                 _filtered = LimitSourceCount(_filtered);
             }
 
-            _spectrum = Transform.FFTmagnitude(_filtered);
+            _spectrum = FFT.Magnitude(FFT.Forward(_filtered));
         }
 
         private static double[] LimitSourceCount(IReadOnlyCollection<double> filtered)

@@ -214,6 +214,19 @@ namespace Spectr.Functions
         }
 
         /// <summary>
+        /// Calculates the length from the spacing of the spectrum's resonance peaks.
+        /// </summary>
+        /// <param name="velocity">The velocity [m\c].</param>
+        /// <param name="deltaFreq">The frequency spacing [Hz].</param>
+        /// <returns>Length [m].</returns>
+        public static double CalculateLengthByDeltaFreq(int velocity, double deltaFreq)
+        {
+            // A pile of length L resonates every v / (2L) Hz. For example, 4000 m/s and 200 Hz
+            // give 10 m; a zero spacing gives infinity.
+            return velocity / (2 * deltaFreq);
+        }
+
+        /// <summary>
         /// Calculates the average.
         /// </summary>
         /// <param name="signals">The signals must have equal length.</param>

@@ -6,8 +6,9 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using IpFuncLib.Helpers;
 using Spectr.Models;
+using SkiaSharp;
+using Font = iTextSharp.text.Font;
 using Image = iTextSharp.text.Image;
-using Point = iTextSharp.text.Point;
 using Spectr.Misc;
 using Rectangle = iTextSharp.text.Rectangle;
 
@@ -258,8 +259,10 @@ namespace Spectr.Helpers
             if (chartSignal == null) return;
 
             Size imageSize = GetImageSize(graph);
+            // The snapshot stream is handed over at its end; SkiaSharp decodes from the position.
+            chartSignal.Position = 0;
             // White replaces transparent pixels, so charts keep a white background.
-            var image = Image.GetInstance(new Bitmap(chartSignal), BaseColor.WHITE);
+            var image = Image.GetInstance(SKBitmap.Decode(chartSignal), BaseColor.White);
             image.Alignment = Element.ALIGN_CENTER;
             // Stretched to the box from GetImageSize whatever the bitmap's own aspect ratio.
             image.ScaleAbsolute(imageSize.Width, imageSize.Height);

@@ -105,16 +105,17 @@ namespace Spectr.Models
 
         public bool SavePile(out string messageError)
         {
-            // Both the averaged or raw channels and the three blows per channel are stored, so
-            // reloading a saved file restores average mode.
+            // A file of three blows is stored as its blows again (the average is left out, as the
+            // writer takes the three-blow layout only without a first channel), so reloading a
+            // saved file restores average mode.
             var pile = new PileHitData()
             {
                 NumOfChannels = NumOfChannels,
                 Length = 2048,
                 Metadata = Metadata,
                 Freq = Freq,
-                DataChannel1 = Signal1,
-                DataChannel2 = Signal2,
+                DataChannel1 = IsAverageMode ? null : Signal1,
+                DataChannel2 = IsAverageMode ? null : Signal2,
                 DataSignal1 = _signalForAverage1,
                 DataSignal2 = _signalForAverage2,
                 DataSignal3 = _signalForAverage3,
@@ -271,7 +272,7 @@ namespace Spectr.Models
                     {
                         // Only the two-sensor source is integrated in automatic mode; other
                         // sources are drawn as recorded.
-                        origSignal2 = mathAnalyzer.CalculateFinalSecondChannel(origSignal2, isInt: true);
+                        origSignal2 = mathAnalyzer.CalculateFinalSecondChannel(origSignal2, integrate: true);
                     }
                     for (int i = 0; i < maxIdx; i++)
                     {
@@ -355,8 +356,8 @@ namespace Spectr.Models
             // 30.
             double tdEndFiltered = parameters.TdEnd * 1.5;
             // Bin frequencies come from the sample rate and the spectrum length, so bin i is at i
-            // times SampleRate over that length.
-            double[] freq = FftSharp.Transform.FFTfreq(parameters.SampleRate, spectr.Length);
+            // times SampleRate over the transform length, 2 * (spectrum length - 1).
+            double[] freq = FftSharp.FFT.FrequencyScale(spectr.Length, parameters.SampleRate);
 
             for (var i = 0; i < numLine; i++)
             {
@@ -406,10 +407,10 @@ namespace Spectr.Models
             else
             {
                 var mathAnalyzer = new MathAnalyzer(buf2, parameters.SampleRate, parameters.Velocity,
-                    parameters.FiltrLowpassFreq, parameters.FiltrHipassFreq, isInt: false);
+                    parameters.FiltrLowpassFreq, parameters.FiltrHipassFreq, invert: false);
                 // The automatic second channel is first processed by the analyzer and then given
                 // an unfiltered spectrum, since its filters are passed as off.
-                buf2 = mathAnalyzer.CalculateFinalSecondChannel(buf2, isInt: false);
+                buf2 = mathAnalyzer.CalculateFinalSecondChannel(buf2, integrate: false);
 
                 if (!MathUtils.CalculateAmplifierSpectr(buf2, out spectr, false, false, 0, 0, false, parameters.SampleRate, parameters.Velocity, parameters.TdEnd))
                 {
@@ -484,7 +485,7 @@ namespace Spectr.Models
             }
 
             var pointListLine1 = new List<Point3D>();
-            double[] freq = FftSharp.Transform.FFTfreq(parameters.SampleRate, spectr.Length);
+            double[] freq = FftSharp.FFT.FrequencyScale(spectr.Length, parameters.SampleRate);
 
             for (var i = 0; i < spectr.Length; i++)
             {
@@ -512,8 +513,8 @@ namespace Spectr.Models
             else
             {
                 var mathAnalyzer = new MathAnalyzer(buf2, parameters.SampleRate, parameters.Velocity,
-                    parameters.FiltrLowpassFreq, parameters.FiltrHipassFreq, isInt: false);
-                buf2 = mathAnalyzer.CalculateFinalSecondChannel(buf2, isInt: false);
+                    parameters.FiltrLowpassFreq, parameters.FiltrHipassFreq, invert: false);
+                buf2 = mathAnalyzer.CalculateFinalSecondChannel(buf2, integrate: false);
 
                 if (!MathUtils.CalculateAmplifierSpectr(buf2, out spectr, false, false, 0, 0, false, parameters.SampleRate, parameters.Velocity, parameters.TdEnd))
                 {

@@ -3244,7 +3244,7 @@ namespace Spectr.ViewModels {
         /// Manual mode starts on, and entering it clears MeasureLength. IsAuto, IsLengthMeasured
         /// and IsControlsEnabled are derived from it.
         /// </summary>
-        private bool IsManual {
+        public bool IsManual {
             get => _hand;
             set {
                 if (_hand == value) {
