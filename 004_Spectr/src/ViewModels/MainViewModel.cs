@@ -1556,7 +1556,7 @@ namespace Spectr.ViewModels {
             // after each open, close or delete.
             _observerCommands = new[] {
                                           CmdCloseFile, CmdDeleteFile, CmdReport, CmdComment, CmdExportExcel, CmdExportSgy,
-                                          CmdOpenFileLocation, CmdExportTxt
+                                          CmdOpenFileLocation, CmdExportTxt, CmdSilentDeleteFile
                                       };
             // Starts as true so average drawing cannot be toggled before a folder with at least
             // two files is loaded.
@@ -4615,7 +4615,8 @@ namespace Spectr.ViewModels {
 
         /// <summary>
         /// Snapshot of the current settings for one draw. The sample rate is fixed at 46875 for
-        /// every file, and the pile directory comes from the open file.
+        /// every file, and the pile directory comes from the open file. The extended spectrum is a
+        /// manual-mode setting: the automatic analysis draws its own 2048-point spectrum.
         /// </summary>
         private PileHitGraphParams MakePileHitGraphParams() {
             return PileHitGraphParams.Builder()
@@ -4636,7 +4637,7 @@ namespace Spectr.ViewModels {
                                      .IsFiltrHipass(IsHipassChecked)
                                      .FiltrLowpassFreq(NumLowpass)
                                      .FiltrHipassFreq(NumHipass)
-                                     .IsExtendedSpectr(IsExtendedSpectr)
+                                     .IsExtendedSpectr(IsExtendedSpectr && IsManual)
                                      .IsSpectrumLength(IsSpectrumLength)
                                      .LayerEnableList(_layerEnableList)
                                      .PileHitDir(GetCurrentDir())
