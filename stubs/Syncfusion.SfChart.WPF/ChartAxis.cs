@@ -34,10 +34,6 @@ namespace Syncfusion.UI.Xaml.Charts
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
             nameof(Maximum), typeof(double?), typeof(ChartAxis), new PropertyMetadata(null, OnRangeChanged));
 
-        /// <summary>Identifies <see cref="Interval"/>.</summary>
-        public static readonly DependencyProperty IntervalProperty = DependencyProperty.Register(
-            nameof(Interval), typeof(double?), typeof(ChartAxis), new PropertyMetadata(null, OnRangeChanged));
-
         /// <summary>Identifies <see cref="ZoomFactor"/>.</summary>
         public static readonly DependencyProperty ZoomFactorProperty = DependencyProperty.Register(
             nameof(ZoomFactor), typeof(double), typeof(ChartAxis), new PropertyMetadata(1.0, OnRangeChanged));
@@ -80,15 +76,6 @@ namespace Syncfusion.UI.Xaml.Charts
         {
             get => (double?)GetValue(MaximumProperty);
             set => SetValue(MaximumProperty, value);
-        }
-
-        /// <summary>
-        /// Fixed tick interval; null picks a 1-2-5 interval for the axis length.
-        /// </summary>
-        public double? Interval
-        {
-            get => (double?)GetValue(IntervalProperty);
-            set => SetValue(IntervalProperty, value);
         }
 
         /// <summary>
@@ -173,10 +160,7 @@ namespace Syncfusion.UI.Xaml.Charts
             var position = Math.Max(0, Math.Min(1 - factor, ZoomPosition));
             var start = actual.Start + position * actual.Delta;
             VisibleRange = new DoubleRange(start, start + factor * actual.Delta);
-            var interval = Interval ?? 0;
-            VisibleInterval = interval > 0 && VisibleRange.Delta / interval <= 100
-                ? interval
-                : CalculateNiceInterval(VisibleRange, availableSize);
+            VisibleInterval = CalculateNiceInterval(VisibleRange, availableSize);
         }
 
         /// <summary>

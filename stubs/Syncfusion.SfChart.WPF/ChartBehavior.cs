@@ -117,10 +117,6 @@ namespace Syncfusion.UI.Xaml.Charts
         public static readonly DependencyProperty EnableSelectionZoomingProperty = DependencyProperty.Register(
             nameof(EnableSelectionZooming), typeof(bool), typeof(ChartZoomPanBehavior), new PropertyMetadata(false));
 
-        /// <summary>Identifies <see cref="EnableZoomingToolBar"/>.</summary>
-        public static readonly DependencyProperty EnableZoomingToolBarProperty = DependencyProperty.Register(
-            nameof(EnableZoomingToolBar), typeof(bool), typeof(ChartZoomPanBehavior), new PropertyMetadata(false));
-
         /// <summary>Identifies <see cref="ResetOnDoubleTap"/>.</summary>
         public static readonly DependencyProperty ResetOnDoubleTapProperty = DependencyProperty.Register(
             nameof(ResetOnDoubleTap), typeof(bool), typeof(ChartZoomPanBehavior), new PropertyMetadata(true));
@@ -170,15 +166,6 @@ namespace Syncfusion.UI.Xaml.Charts
         {
             get => (bool)GetValue(EnableSelectionZoomingProperty);
             set => SetValue(EnableSelectionZoomingProperty, value);
-        }
-
-        /// <summary>
-        /// Kept for XAML; the stand-in shows no toolbar.
-        /// </summary>
-        public bool EnableZoomingToolBar
-        {
-            get => (bool)GetValue(EnableZoomingToolBarProperty);
-            set => SetValue(EnableZoomingToolBarProperty, value);
         }
 
         /// <summary>

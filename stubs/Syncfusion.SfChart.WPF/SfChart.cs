@@ -1,6 +1,6 @@
 // A plain stand-in for Syncfusion.SfChart.WPF, which is not served here; only the members this
 // project calls. SfChart is the cartesian chart: a horizontal PrimaryAxis under the plot, a
-// vertical SecondaryAxis left of it, and a series' own XAxis/YAxis on the far side.
+// vertical SecondaryAxis left of it, and a series' own YAxis on the far side.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Markup;
@@ -41,7 +41,7 @@ namespace Syncfusion.UI.Xaml.Charts
 
         internal override ChartAxis XAxisOf(ChartSeries series)
         {
-            return series.XAxis ?? PrimaryAxis;
+            return PrimaryAxis;
         }
 
         internal override ChartAxis YAxisOf(ChartSeries series)
@@ -56,7 +56,6 @@ namespace Syncfusion.UI.Xaml.Charts
             Add(axes, SecondaryAxis, true, false);
             foreach (var series in Series ?? new ChartSeriesCollection())
             {
-                Add(axes, series.XAxis, false, true);
                 Add(axes, series.YAxis, true, true);
             }
             return axes;
