@@ -60,7 +60,7 @@ namespace Spectr.Tests
                 ExcelHelper.ExportToExcel(sheet, new[] { 1.0, 2, 3 }, new[] { -4.0 }, 500000, 16);
 
                 Assert.Equal("Время, мкс", sheet.Cell(1, 1).GetString());
-                Assert.Equal(4e-6, sheet.Cell(4, 1).GetDouble(), 12);
+                Assert.Equal(4, sheet.Cell(4, 1).GetDouble(), 12);
                 Assert.Equal(3 * 256, sheet.Cell(4, 2).GetDouble());
                 Assert.Equal(-4 * 256, sheet.Cell(2, 3).GetDouble());
                 Assert.True(sheet.Cell(3, 3).IsEmpty());

@@ -31,24 +31,32 @@ namespace Spectr.Tests
             Assert.Equal(("Bridge", "12", "3"), (hit.Metadata.ObjectName, hit.Metadata.PileNum, hit.Metadata.HitNum));
         }
 
-        [Fact]
-        public void ThreeBlowFileOpensAsTheirMeanAndStaysSoWhenSaved()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ThreeBlowFileOpensAsTheirMeanAndStaysSoWhenSaved(bool stereo)
         {
             var path = Path.Combine(TestFiles.NewFolder(), "average.wav");
             var blows = new[] { TestFiles.Signal(300), TestFiles.Signal(600), TestFiles.Signal(1200) };
+            var second = new[] { TestFiles.Signal(-90), TestFiles.Signal(30), TestFiles.Signal(-1500) };
             new PileHitData
             {
-                NumOfChannels = 1,
+                NumOfChannels = (ushort)(stereo ? 2 : 1),
                 Length = 2048,
                 DataSignal1 = blows[0],
                 DataSignal2 = blows[1],
                 DataSignal3 = blows[2],
+                DataSecondSignal1 = second[0],
+                DataSecondSignal2 = second[1],
+                DataSecondSignal3 = second[2],
                 Metadata = TestFiles.Metadata()
             }.SaveToWavFile(path);
 
             var hit = TestFiles.Open(path);
             Assert.True(hit.IsAverageMode);
             Assert.Equal(Enumerable.Range(0, 2048).Select(i => blows.Sum(b => b[i]) / 3), hit.Signal1);
+            Assert.Equal(stereo ? Enumerable.Range(0, 2048).Select(i => second.Sum(b => b[i]) / 3) : null, hit.Signal2);
+            Assert.Null(MathUtils.CalculateAverage(blows[0], null));
 
             hit.Metadata.Comment = "three blows";
             Assert.True(hit.SavePile(out _));
@@ -89,6 +97,22 @@ namespace Spectr.Tests
                 var hit = new PileHitSingle(path);
                 Assert.False(hit.LoadFileData());
                 Assert.Equal("invalid_data_format", hit.ErrorMessage);
+            }
+        }
+
+        [Fact]
+        public void SavedWavDeclaresTheSamplesItHolds()
+        {
+            var path = Path.Combine(TestFiles.NewFolder(), "short.wav");
+            new PileHitData { NumOfChannels = 2, Length = 2048, DataChannel1 = new double[2048], DataChannel2 = new double[1500], Metadata = TestFiles.Metadata() }
+                .SaveToWavFile(path);
+
+            var bytes = File.ReadAllBytes(path);
+            using (var stream = new MemoryStream(bytes))
+            {
+                var header = stream.ReadWaveHeader();
+                Assert.Equal(1500, header.Length());
+                Assert.Equal("INFO", System.Text.Encoding.ASCII.GetString(bytes, 44 + (int)header.Subchunk2Size, 4));
             }
         }
 

@@ -21,6 +21,15 @@ namespace Spectr.Tests
             Assert.Equal(24, MathUtils.FindIdxMinimum(wave, 12, 20));
             Assert.Equal(-1, MathUtils.FindIdxMaximum(wave, 14, 5));
             Assert.Equal(-1, MathUtils.FindIdxMinimum(flat, 50, 20));
+            Assert.Equal(8, MathUtils.FindIdxMaximum(wave, 0, 20));
+        }
+
+        [Fact]
+        public void PreviousMaximumIsSoughtOnlyBeforeTheStart()
+        {
+            Assert.Equal(0, MathUtils.FindPreviousMax(new[] { 5.0 }, 0, false));
+            Assert.Equal(0, MathUtils.FindPreviousMax(new[] { 1.0, 3, 2 }, 0, false));
+            Assert.Equal(1, MathUtils.FindPreviousMax(new[] { 1.0, 3, 2 }, 2, false));
         }
     }
 }

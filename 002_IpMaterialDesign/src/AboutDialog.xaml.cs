@@ -38,7 +38,8 @@ namespace IpMaterialDesign
                     while (en.MoveNext())
                     {
                         if (en.Current == null) continue;
-                        this.TextBlockProgram.Inlines.Add(new LineBreak());
+                        if (this.TextBlockProgram.Inlines.Count > 0)
+                            this.TextBlockProgram.Inlines.Add(new LineBreak());
                         this.TextBlockProgram.Inlines.Add(en.Current);
                     }
                 }

@@ -30,13 +30,16 @@ namespace Spectr.Functions
         }
 
         /// <summary>
-        /// States are only created when parsing succeeds, so the two lists always have equal
-        /// length.
+        /// States are only created when parsing succeeds, and a failed parse drops the rows it
+        /// already added, so the two lists always have equal length.
         /// </summary>
         private void Compile()
         {
             if (!Parse(_fileName, _coefs))
+            {
+                _coefs.Clear();
                 return;
+            }
             for (var i = 0; i < _coefs.Count; i++)
             {
                 _states.Add(new TFilterSectionXY());
@@ -156,12 +159,11 @@ namespace Spectr.Functions
                 return false;
             }
 
-            // A file that ends early gives a null line here, and ParseCoef is not guarded against
-            // null.
+            // A file that ends early gives a null line here, which fails the parse.
             for (var i = 0; i < num; i++)
             {
                 line = reader.ReadLine();
-                var coef = ParseCoef(line);
+                var coef = line == null ? null : ParseCoef(line);
                 if (coef == null)
                     return false;
 
@@ -219,9 +221,9 @@ namespace Spectr.Functions
             }
 
             pos += str.Length;
-            // Skips the spaces between fields. A row that ends early makes Substring throw, and
-            // nothing here catches that.
-            for (; strLine.Substring(pos, 1) == " "; pos++)
+            // Skips the spaces between fields. A row that ends early leaves an empty field, which
+            // fails to parse.
+            for (; pos < strLine.Length && strLine.Substring(pos, 1) == " "; pos++)
             {
             }
 
@@ -237,7 +239,7 @@ namespace Spectr.Functions
             }
 
             pos += str.Length;
-            for (; strLine.Substring(pos, 1) == " "; pos++)
+            for (; pos < strLine.Length && strLine.Substring(pos, 1) == " "; pos++)
             {
             }
 
@@ -253,14 +255,14 @@ namespace Spectr.Functions
             }
 
             pos += str.Length;
-            for (; strLine.Substring(pos, 1) == " "; pos++)
+            for (; pos < strLine.Length && strLine.Substring(pos, 1) == " "; pos++)
             {
             }
 
             // The fourth column is read only to move past it; it is never stored.
             str = StringUtils.FindNumber(strLine, pos);
             pos += str.Length;
-            for (; strLine.Substring(pos, 1) == " "; pos++)
+            for (; pos < strLine.Length && strLine.Substring(pos, 1) == " "; pos++)
             {
             }
 
@@ -276,7 +278,7 @@ namespace Spectr.Functions
             }
 
             pos += str.Length;
-            for (; strLine.Substring(pos, 1) == " "; pos++)
+            for (; pos < strLine.Length && strLine.Substring(pos, 1) == " "; pos++)
             {
             }
 

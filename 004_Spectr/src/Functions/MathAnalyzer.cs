@@ -21,10 +21,10 @@ namespace Spectr.Functions
         private const double CorrelationThreshold = 0.85;
 
         private static readonly string
-            _innerFiltrLowpassName = Path.Combine(Directory.GetCurrentDirectory(), "inner_filter_lowpass.fcf");
+            _innerFiltrLowpassName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "inner_filter_lowpass.fcf");
 
         private static readonly string _innerFiltrHipassName =
-            Path.Combine(Directory.GetCurrentDirectory(), "inner_filter_hipass.fcf");
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "inner_filter_hipass.fcf");
 
 
         private readonly double[] _calcArray;
@@ -285,7 +285,7 @@ namespace Spectr.Functions
             deviation /= diff.Length;
             deviation = Sqrt(deviation);
             dSkz = deviation;
-            var extendFreqs = diff.Where(t => Abs(t - average) < deviation).ToArray();
+            var extendFreqs = diff.Where(t => Abs(t - average) <= deviation).ToArray();
             average = CalculateAverage(extendFreqs);
             return average;
         }
@@ -442,8 +442,8 @@ namespace Spectr.Functions
                 maxMin = CalculateMaxMin(maximums, minimums);
                 double maxMinPrev;
                 var maxMinNext = maxMin;
-                // Raises ma by 0.001 until the max/min ratio stops growing, then steps back to the
-                // last ma before the drop.
+                // Raises ma by 0.001 until the max/min ratio stops growing, or is no longer a
+                // number, then steps back to the last ma before the drop.
                 do
                 {
                     ma += 0.001;
@@ -455,7 +455,7 @@ namespace Spectr.Functions
                     CalcDifference(maximums, out deviation);
                     maxMinPrev = maxMinNext;
                     maxMinNext = CalculateMaxMin(maximums, minimums);
-                } while (!(maxMinNext < maxMinPrev));
+                } while (maxMinNext >= maxMinPrev);
 
                 ma -= 0.001;
                 _finalTd = tdBegin;
@@ -535,7 +535,7 @@ namespace Spectr.Functions
                 var iIntergal = new double[2048];
 
                 for (var i = 0; i < _sourceArray.Length - ardPortrait.Length; i++)
-                    iIntergal[i] = PseudoCorrelation(_calcArray, ardPortrait, i);
+                    iIntergal[i] = PseudoCorrelation(_filtered, ardPortrait, i);
 
                 try
                 {

@@ -150,9 +150,9 @@ namespace Spectr.Functions
             double val = data[startIdx];
 
             int i = startIdx - 1;
-            if (i < 1)
+            if (i < 0)
             {
-                i = 1;
+                return startIdx;
             }
 
             for (; i >= 0; i--)
@@ -232,8 +232,8 @@ namespace Spectr.Functions
         /// <param name="signals">The signals must have equal length.</param>
         public static double[] CalculateAverage(params double[][] signals)
         {
-            // Null is returned only when every signal is null.
-            if (signals.All(a => a == null))
+            // Null is returned when any signal is null.
+            if (signals.Any(a => a == null))
             {
                 return null;
             }
@@ -513,7 +513,7 @@ namespace Spectr.Functions
                 stopIdx = entries.Count - 1;
             }
 
-            for (int i = staetIdx + 1; i < stopIdx - 1; i++)
+            for (int i = staetIdx + 1; i < stopIdx; i++)
             {
                 var prev = entries[i - 1].Y;
                 var curr = entries[i].Y;
@@ -527,7 +527,7 @@ namespace Spectr.Functions
                 }
 
                 // Keeps the candidate closest to idx. On equal distance, the earlier index wins.
-                if (System.Math.Abs(idx - res) > System.Math.Abs(idx - i))
+                if (res == -1 || System.Math.Abs(idx - res) > System.Math.Abs(idx - i))
                 {
                     res = i;
                 }

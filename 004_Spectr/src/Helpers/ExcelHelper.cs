@@ -26,9 +26,9 @@ namespace Spectr.Helpers
             // Время
             for (int t = 0; t < lenTime; t++)
             {
-                // Seconds per sample: with freq 500000, row 3 (t = 2) shows 0.00000400; freq 0
-                // yields infinity or NaN.
-                ExportHelper.SetCell(sheet, t + 1, 0, (t / (double)freq), "0.00000");
+                // Microseconds, as the header says: with freq 500000, row 3 (t = 2) shows
+                // 4.00000; freq 0 yields infinity or NaN.
+                ExportHelper.SetCell(sheet, t + 1, 0, (t * 1000000.0 / freq), "0.00000");
             }
 
             // Scales 16-bit samples by 256 so both depths share one range, e.g. 100 becomes 25600.

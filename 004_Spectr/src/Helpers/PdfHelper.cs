@@ -65,8 +65,10 @@ namespace Spectr.Helpers
         {
 
             var doc = new Document(PageSize.A4, LeftMargin, RightMargin, TopMargin, BottomMargin);
-            // The writer owns the FileStream; Close below flushes and ends the file.
-            PdfWriter.GetInstance(doc, new FileStream(fileName, FileMode.Create));
+            // Close below flushes and ends the file; the stream is also released when building the
+            // report fails, so the file is not left locked.
+            using var stream = new FileStream(fileName, FileMode.Create);
+            PdfWriter.GetInstance(doc, stream);
             doc.Open();
             doc.AddAuthor("ООО Пример");
             doc.AddSubject("Отчет по удару сваи.");

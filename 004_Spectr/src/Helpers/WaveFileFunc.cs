@@ -105,7 +105,7 @@ namespace Spectr.Helpers
                     {
                         switch (data.Length)
                         {
-                            case 2048 * 3 * 2:
+                            case 2048 * 3:
                                 continueAddData = true;
                                 break;
                             default:
@@ -119,8 +119,8 @@ namespace Spectr.Helpers
 
             if (continueAddData)
             {
-                // Triple recordings are split into three equal segments, read at offsets 0, 1 and
-                // 2.
+                // Triple recordings are split into three equal segments per channel, read at
+                // offsets 0, 1 and 2, and those of the second channel at 3, 4 and 5.
                 var lengthOfChannel = header.Length() / 3;
                 data.DataSignal1 = source.ReadSignalData(bitsPerSample, lengthOfChannel);
                 data.DataSignal2 = source.ReadSignalData(bitsPerSample, lengthOfChannel, 1);
@@ -128,9 +128,9 @@ namespace Spectr.Helpers
 
                 if (data.NumOfChannels == 2)
                 {
-                    data.DataSecondSignal1 = source.ReadSignalData(bitsPerSample, lengthOfChannel);
-                    data.DataSecondSignal2 = source.ReadSignalData(bitsPerSample, lengthOfChannel, 1);
-                    data.DataSecondSignal3 = source.ReadSignalData(bitsPerSample, lengthOfChannel, 2);
+                    data.DataSecondSignal1 = source.ReadSignalData(bitsPerSample, lengthOfChannel, 3);
+                    data.DataSecondSignal2 = source.ReadSignalData(bitsPerSample, lengthOfChannel, 4);
+                    data.DataSecondSignal3 = source.ReadSignalData(bitsPerSample, lengthOfChannel, 5);
                 }
 
                 data.Length = lengthOfChannel;
@@ -163,7 +163,7 @@ namespace Spectr.Helpers
                     }
                     else
                     {
-                        data.DataChannel1 = source.ReadSignalData(bitsPerSample, header.Length());
+                        data.DataChannel1 = source.ReadSignalData(bitsPerSample, data.Length);
                     }
                 }
                 catch (Exception ex)
@@ -240,22 +240,22 @@ namespace Spectr.Helpers
                 }
                 else
                 {
-                    new WavHeader(numChannels, data.Freq, data.Length, bitsPerSample).WriteToStream(fs);
                     var lengthOfSignal = data.Length;
-                    // Stereo writes are cut to the shortest of the declared length and both
-                    // channels.
+                    // Writes are cut to the shortest of the declared length and the channels, and
+                    // the header declares that length.
                     if (data.DataChannel1.Count < lengthOfSignal)
                         lengthOfSignal = data.DataChannel1.Count;
+                    if (numChannels == 2 && data.DataChannel2.Count < lengthOfSignal)
+                        lengthOfSignal = data.DataChannel2.Count;
+
+                    new WavHeader(numChannels, data.Freq, lengthOfSignal, bitsPerSample).WriteToStream(fs);
                     if (numChannels == 2)
                     {
-                        if (data.DataChannel2.Count < lengthOfSignal)
-                            lengthOfSignal = data.DataChannel2.Count;
-
                         bw.WriteSignalData(data.DataChannel1, data.DataChannel2, bitsPerSample, lengthOfSignal);
                     }
                     else
                     {
-                        bw.WriteSignalData(data.DataChannel1, bitsPerSample, data.Length);
+                        bw.WriteSignalData(data.DataChannel1, bitsPerSample, lengthOfSignal);
                     }
                 }
 

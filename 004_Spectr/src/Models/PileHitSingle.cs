@@ -45,9 +45,8 @@ namespace Spectr.Models
         public PileHitSingle(string fileName)
         {
             FileName = fileName;
-            // The check is case-sensitive, so ".WAV" files leave IsWavFile false even though
-            // LoadFileData lowercases the extension and loads them as wav.
-            IsWavFile = FileName != null && FileName.EndsWith(".wav");
+            // The check ignores case, as LoadFileData does when it loads ".WAV" files as wav.
+            IsWavFile = FileName != null && FileName.EndsWith(".wav", StringComparison.OrdinalIgnoreCase);
         }
 
         public PileHitSingle(string fileName, double[] signal1, double[] signal2) : this(fileName)
@@ -157,8 +156,6 @@ namespace Spectr.Models
             }
             int startIdx;
             IReadOnlyList<double> origSignal1 = Signal1;
-            MathAnalyzer mathAnalyzer = new MathAnalyzer(origSignal1, parameters.SampleRate, parameters.Velocity,
-                parameters.FiltrLowpassFreq, parameters.FiltrHipassFreq, parameters.IsInvert);
             // A second graph needs a second channel and a source other than sensor 1.
             bool are2Graphs = Signal2 != null && parameters.Source != SignalSource.Sensor1;
             IReadOnlyList<double> origSignal2 = null;
@@ -175,6 +172,10 @@ namespace Spectr.Models
                 origSignal1 = Signal2;
                 origSignal2 = null;
             }
+
+            // Built after the swap, so sensor 2 alone is analysed from channel 2.
+            MathAnalyzer mathAnalyzer = new MathAnalyzer(origSignal1, parameters.SampleRate, parameters.Velocity,
+                parameters.FiltrLowpassFreq, parameters.FiltrHipassFreq, parameters.IsInvert);
 
             int maxIdx;
             if (parameters.IsHand)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -771,7 +772,7 @@ namespace Spectr.ViewModels {
                 AverageGraphSeries[2].Visibility = Visibility.Visible;
             }
 
-            SyncAverageGraphSeriesWithCount(selected);
+            SyncAverageGraphSeriesWithCount(FolderFiles.Count);
 
             var averages = new SortedDictionary<int, double>();
             // Converts a sample index to the X axis. On the time axis each sample is 1000000 /
@@ -872,14 +873,15 @@ namespace Spectr.ViewModels {
                 return;
             }
 
-            var count = MiscHelper.GetSpectrLinesCount(parameters);
+            // As in FillAverageSpectrGraph, the line stops where the spectrum ends.
+            var count = Math.Min(MiscHelper.GetSpectrLinesCount(parameters), avgSpectr.Length);
 
             // Points mapped beyond 1.5 times TdEnd are dropped, e.g. with TdEnd 10 the line stops
             // at 15.
             var yMax = parameters.TdEnd * 1.5;
             var spectrSignal = new SignalPoints();
             for (var i = 1; i < count; i++) {
-                var takt = parameters.Velocity / (2.0 * (parameters.SampleRate / avgSpectr.Length) * i);
+                var takt = parameters.Velocity / (2.0 * FftSharp.FFT.FrequencyResolution(avgSpectr.Length, parameters.SampleRate) * i);
                 if (takt <= yMax) {
                     // Scales the spectrum so its peak reaches the signal peak: with maxYAll 2 and
                     // maxSpectr 8, every value is multiplied by 0.25.
@@ -1024,8 +1026,9 @@ namespace Spectr.ViewModels {
                     break;
                 }
 
-                // Bin i lies at SampleRate * i / N, e.g. bin 10 of 2048 is near 229.
-                var val = parameters.SampleRate * i / avgSpectr.Length;
+                // Bin i lies at SampleRate * i / N for the N-point transform, e.g. bin 10 of 2048 is
+                // near 229.
+                var val = FftSharp.FFT.FrequencyResolution(avgSpectr.Length, parameters.SampleRate) * i;
                 maxValue = Math.Max(maxValue, avgSpectr[i]);
                 if (parameters.Source is SignalSource.Sensor1 or SignalSource.Sensor12) {
                     DataSpectrBar1.AddPoint(val, avgSpectr[i]);
@@ -2058,7 +2061,16 @@ namespace Spectr.ViewModels {
                         result = false;
                     }
                     else {
-                        devGroup.ForEach(dir => DownloadDirectory(targetPath, copyOption, dir, dev));
+                        // Each folder that fails to download is reported and makes the result
+                        // false; the others still copy.
+                        foreach (var dir in devGroup.Where(a => !DownloadDirectory(targetPath, copyOption, a, dev))) {
+                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                                                                      this.ShowMessage(
+                                                                                       new DynamicResource(
+                                                                                                           "message_copy_failed",
+                                                                                                           dir.DirectoryShort)));
+                            result = false;
+                        }
                         // FindDevice returns the device connected, so it is disconnected here
                         // after all its directories are downloaded.
                         dev.Disconnect();
@@ -2069,7 +2081,7 @@ namespace Spectr.ViewModels {
             });
         }
 
-        private static void DownloadDirectory(string targetPath, DirectoryCopyOptions copyOption,
+        private static bool DownloadDirectory(string targetPath, DirectoryCopyOptions copyOption,
                                               MediaDeviceItem directory,
                                               MediaDevice dev) {
             // Rename picks the first free suffix: with data and data(1) present, the copy goes to
@@ -2077,29 +2089,40 @@ namespace Spectr.ViewModels {
             string NewDirName(string path, int i) => path + $"({i})";
 
             var dirPath = Path.Combine(targetPath, directory.DirectoryShort);
+            string replacedPath = null;
 
             if (Directory.Exists(dirPath)) {
                 switch (copyOption) {
                     case DirectoryCopyOptions.Replace:
-                        // Replace removes the existing folder and its contents before downloading.
-                        Directory.Delete(dirPath, true);
-                        break;
+                        // Replace downloads under a free name as Rename does, and removes the
+                        // existing folder and its contents only once the download has succeeded.
+                        replacedPath = dirPath;
+                        goto case DirectoryCopyOptions.Rename;
                     case DirectoryCopyOptions.Rename:
                         var i = 1;
                         while (Directory.Exists(NewDirName(dirPath, i))) i++;
                         dirPath = NewDirName(dirPath, i);
                         break;
                     case DirectoryCopyOptions.Skip:
-                        return;
+                        return true;
                 }
             }
 
             try {
-                // A failed download is swallowed so the remaining directories of the device still
-                // copy.
+                // A failed download returns false, leaving any folder it was to replace in place.
                 dev.DownloadFolder(directory.DirectoryPath, dirPath, true);
             }
-            catch { }
+            catch (Exception ex) {
+                Log.Error(ex.ToString());
+                return false;
+            }
+
+            if (replacedPath != null) {
+                Directory.Delete(replacedPath, true);
+                Directory.Move(dirPath, replacedPath);
+            }
+
+            return true;
         }
 
         /// <summary>
@@ -2653,7 +2676,7 @@ namespace Spectr.ViewModels {
         /// </summary>
         private string FormCurrentReportDir(PileHitMetadata extParams, string reportsAppPath) {
             var metadata = _currentPileHit.Metadata ?? extParams;
-            return Path.Combine(reportsAppPath, metadata.ObjectName, metadata.PileNum);
+            return Path.Combine(reportsAppPath, metadata.ObjectName ?? string.Empty, metadata.PileNum ?? string.Empty);
         }
 
         private string FormCurrentReportName(PileHitMetadata extParams, string strReportsAppPath) {
@@ -2842,11 +2865,13 @@ namespace Spectr.ViewModels {
 
         private static void SendEmail() {
             var from = new MailAddress("debug-report@reports.example");
-            var message = new MailMessage(from, from) {Subject = "DebugReport", Body = "Отчет об ошибках"};
-            var smtpClient = new SmtpClient("smtp.mail.ru", 25) {
+            // Disposing the message also releases the attached log file.
+            using var message = new MailMessage(from, from) {Subject = "DebugReport", Body = "Отчет об ошибках"};
+            // The account comes from the program's configuration file, not from the code.
+            using var smtpClient = new SmtpClient("smtp.mail.ru", 25) {
                                                                     Credentials = new NetworkCredential(
-                                                                     "debug-report@reports.example",
-                                                                     "<SMTP_PASSWORD>"),
+                                                                     ConfigurationManager.AppSettings["DebugReportLogin"],
+                                                                     ConfigurationManager.AppSettings["DebugReportPassword"]),
                                                                     EnableSsl = true
                                                                 };
             // FileShare.ReadWrite lets the log be read while the logger still has it open for

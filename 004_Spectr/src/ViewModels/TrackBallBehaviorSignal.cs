@@ -66,11 +66,11 @@ namespace Spectr.ViewModels
                 CurrentPoint = new Point3D(double.Parse(pointInfo.ValueX), double.Parse(pointInfo.ValueY));
 
             // ValueY is overwritten with the finished label text, so CurrentPoint has to be
-            // captured before this line. If no point has been captured yet, CurrentPoint.Y throws.
+            // captured before this line. If no point has been captured yet, the value stays blank.
             pointInfo.ValueY = LocalizationHelper.ResourceText(LengthScale ? "graph_info_length" : "graph_info_time")
                 + " " + (LabelFormat == null ? pointInfo.ValueX : Convert.ToDouble(pointInfo.ValueX).ToString(LabelFormat))
                 + LocalizationHelper.ResourceText(LengthScale ? "meter" : "mks") + Environment.NewLine
-                + LocalizationHelper.ResourceText("graph_info_value") + " " + CurrentPoint.Y.ToString("f06");
+                + LocalizationHelper.ResourceText("graph_info_value") + " " + CurrentPoint?.Y.ToString("f06");
             base.AddLabel(pointInfo, verticalAlignment, horizontalAlignment, template, x, y);
         }
     }

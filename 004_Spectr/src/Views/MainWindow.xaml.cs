@@ -66,7 +66,7 @@ namespace Spectr.Views
       Model.EscapeCommandExecuted += Model_EscapeCommandExecuted;
 
       // Файл настроек для локальной среды, находится рядом с exe
-      _settingsFilePath = Path.Combine(Directory.GetCurrentDirectory(), "settings.xml");
+      _settingsFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml");
 
       var settings = XmlSettingsHolder.LoadFromXml(_settingsFilePath);
       Model.SetSettings(settings);
@@ -179,7 +179,7 @@ namespace Spectr.Views
       if (!Model.IsFileOpened)
         return;
 
-      SpectrBarDelAllPoints.IsEnabled = SpectrBarTrackBallBehavior.CurrentPoint != null;
+      SpectrBarDelPoint.IsEnabled = SpectrBarTrackBallBehavior.CurrentPoint != null;
       if (SpectrBarTrackBallBehavior.CurrentPoint != null)
       {
         if (Model.IsExistSpectrBarCustomPoint(SpectrBarTrackBallBehavior.CurrentPoint))
@@ -269,9 +269,11 @@ namespace Spectr.Views
         return;
 
       var behavior = chart.Behaviors.OfType<TrackBallBehaviorSignal>().First();
+      var item = GetMenuItem(ctxMenu, ContextMenuItems.Delete);
+      // Without a point under the trackball Delete stays off, so no earlier copied point is removed.
+      item.IsEnabled = behavior.CurrentPoint != null;
       if (behavior.CurrentPoint != null)
       {
-        var item = GetMenuItem(ctxMenu, ContextMenuItems.Delete);
         if (Model.IsExistCustomPoint(behavior.CurrentPoint))
         {
           item.IsEnabled = true;
@@ -306,6 +308,7 @@ namespace Spectr.Views
       if (!Model.IsFileOpened)
         return;
 
+      SpectrLineDelPoint.IsEnabled = SpectrLineTrackBallBehavior.CurrentPoint != null;
       if (SpectrLineTrackBallBehavior.CurrentPoint != null)
       {
         if (Model.IsExistSpectrLineCustomPoint(SpectrLineTrackBallBehavior.CurrentPoint))
