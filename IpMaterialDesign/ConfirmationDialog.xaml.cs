@@ -10,17 +10,17 @@ namespace IpMaterialDesign
         /// <summary>
         /// The resource is resolved to its string once, at construction.
         /// </summary>
-        public ConfirmationDialog(DynamicResource message, bool showHeader) : this(message.Value, showHeader)
+        public ConfirmationDialog(DynamicResource message, bool showNoButton) : this(message.Value, showNoButton)
         {
         }
 
-        public ConfirmationDialog(string message, bool showHeader)
+        public ConfirmationDialog(string message, bool showNoButton)
         {
             this.InitializeComponent();
             this.MessageText.Text = message;
-            // The header is shown only when asked for; the confirmation helper shows it only when
-            // a "no" action exists.
-            this.Header.Visibility = showHeader.ToVisibility();
+            // The "no" button is shown only when asked for; the confirmation helper shows it only
+            // when a "no" action exists.
+            this.NoButtonPanel.Visibility = showNoButton.ToVisibility();
             this.Resources.ReplaceLanguageResource("IpMaterialDesign");
         }
     }

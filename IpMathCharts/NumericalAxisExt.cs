@@ -13,8 +13,8 @@ namespace IpMathCharts
     /// </summary>
     public class NumericalAxisExt : NumericalAxis
     {
-        double _min, _max, _beforeInterval = 1;
-        Size _beforeAvalableSize;
+        double _min, _max, _previousInterval = 1;
+        Size _previousAvailableSize;
         
         /// <summary>
         /// DependencyProperty реализация SkipSeriesCount
@@ -51,14 +51,14 @@ namespace IpMathCharts
         /// Стандартный CalculateVisibleRange высчитывает не совсем корректные интервалы
         /// за счет отбрасывания остатка
         /// </summary>
-        /// <param name="avalableSize">
+        /// <param name="availableSize">
         /// Размер контрола
         /// </param>
-        protected override void CalculateVisibleRange(Size avalableSize)
+        protected override void CalculateVisibleRange(Size availableSize)
         {
             // The base range is kept while zoomed in, so the custom range only applies at full
             // view.
-            base.CalculateVisibleRange(avalableSize);
+            base.CalculateVisibleRange(availableSize);
             if (ZoomFactor < 1)
             {
                 return;
@@ -83,34 +83,34 @@ namespace IpMathCharts
             sourceForRange.MinMax(out min, out max);
             // The interval comes from the raw data range, and both ends are then snapped to its
             // multiples. For example, min -3.2 and max 7.1 with interval 2 become -4 and 8.
-            double inter = CalculateNiceInterval(new DoubleRange(min, max), avalableSize);
-            min = RoundMin(min, inter);
-            max = RoundMax(max, inter);
+            double interval = CalculateNiceInterval(new DoubleRange(min, max), availableSize);
+            min = RoundMin(min, interval);
+            max = RoundMax(max, interval);
             // These count how many whole intervals the cached range reaches beyond the new data on
             // each side. A negative value means the data has gone past the cached range.
-            var deltaMax = (_max - max) / inter;// сколько интервалов справа до макс  
-            var deltaMin = (min - _min)/inter;// сколько интервалов слева до мин
+            var deltaMax = (_max - max) / interval;// сколько интервалов справа до макс  
+            var deltaMin = (min - _min)/interval;// сколько интервалов слева до мин
             // The cached range and interval are replaced only if there is no range yet, the
             // control size changed, the data left the cached range, or the data shrank by
             // EmptyIntervals or more on a side. Otherwise the ticks stay fixed while live data
             // moves.
-            if (VisibleRange.IsEmpty || (_beforeAvalableSize != avalableSize)
+            if (VisibleRange.IsEmpty || (_previousAvailableSize != availableSize)
                 || deltaMax >= EmptyIntervals || deltaMin >= EmptyIntervals || deltaMax < 0 || deltaMin < 0)
             {
                 _min = min;
                 _max = max;
-                _beforeAvalableSize = avalableSize;
+                _previousAvailableSize = availableSize;
             }
             else
             {
                 min = _min;
                 max = _max;
-                inter = _beforeInterval;                
+                interval = _previousInterval;                
             }
-            _beforeInterval = inter;
+            _previousInterval = interval;
             // The interval is written before VisibleRange so the new range is laid out with the
             // matching tick spacing.
-            ReflectionHelper.PropertySetValue<ChartAxis>(this, "VisibleInterval", inter);            
+            ReflectionHelper.PropertySetValue<ChartAxis>(this, "VisibleInterval", interval);            
             VisibleRange = new DoubleRange(min, max);
         }
 

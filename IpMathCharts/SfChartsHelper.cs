@@ -24,14 +24,14 @@ namespace IpMathCharts
         {
             var zoomPanBehavior = chart.Behaviors.OfType<ChartZoomPanBehavior>().FirstOrDefault();
             if (zoomPanBehavior == null || (!zoomPanBehavior.EnableMouseWheelZooming)) { return; }
-            var chartCoors = chart.MouseCoordinateToChartAxis(e);
+            var xyValues = chart.MouseCoordinateToChartAxis(e);
             // A value below the X axis start means the pointer is left of the plot, over the Y
             // axis, so the wheel zooms Y only. Below the Y start means it is over the X axis.
-            if (chartCoors.X < chart.PrimaryAxis.VisibleRange.Start)
+            if (xyValues.X < chart.PrimaryAxis.VisibleRange.Start)
             {
                 zoomPanBehavior.ZoomMode = ZoomMode.Y;
             }
-            else if (chartCoors.Y < chart.SecondaryAxis.VisibleRange.Start)
+            else if (xyValues.Y < chart.SecondaryAxis.VisibleRange.Start)
             {
                 zoomPanBehavior.ZoomMode = ZoomMode.X;
             }
@@ -65,8 +65,7 @@ namespace IpMathCharts
         /// </summary>
         public static void DropZoomModeIfNeeded(this SfChart chart, MouseEventArgs e)
         {
-           var p = MouseCoordinateToChartAxis(chart,e);
-           DropZoomModeIfNeeded(chart,p);
+           DropZoomModeIfNeeded(chart,MouseCoordinateToChartAxis(chart,e));
         }
 
         /// <summary>
@@ -111,9 +110,9 @@ namespace IpMathCharts
             var rtb = new RenderTargetBitmap(width, height, dpiX, dpiY, PixelFormats.Default);
             // Layout uses device-independent units, so the pixel size is divided by the same
             // scale. The grid is then measured and arranged to fill the bitmap exactly.
-            var size2B = new System.Windows.Size(width / source.CompositionTarget.TransformToDevice.M11, height / source.CompositionTarget.TransformToDevice.M22);
-            gridHolder.Measure(size2B);
-            gridHolder.Arrange(new Rect(size2B));
+            var layoutSize = new System.Windows.Size(width / source.CompositionTarget.TransformToDevice.M11, height / source.CompositionTarget.TransformToDevice.M22);
+            gridHolder.Measure(layoutSize);
+            gridHolder.Arrange(new Rect(layoutSize));
             dataChart.Save(null, null);
             rtb.Render(gridHolder);
             var encoder = new PngBitmapEncoder
