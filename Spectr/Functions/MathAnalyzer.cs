@@ -51,12 +51,12 @@ namespace Spectr.Functions
 
         private const int MaxSpectrIdx = 140;
         private const double SignalThreshold = 50;
-        private const double IntegerSignalThreshold = 0.01;
+        private const double IntegralSignalThreshold = 0.01;
         private double[] _spectrum;
         private int _startFinalIdx;
         private int _stopFinalIdx;
 
-        public MathAnalyzer(IReadOnlyCollection<double> signal, double freq, int speed, double freqLow, double freqHi,
+        public MathAnalyzer(IReadOnlyCollection<double> signal, double freq, int velocity, double freqLow, double freqHi,
             bool invert)
         {
             var len = signal.Count;
@@ -64,7 +64,7 @@ namespace Spectr.Functions
             _filtered = new double[len];
             _calcArray = new double[len];
             _freq = freq;
-            _velocity = speed;
+            _velocity = velocity;
             _spectrum = Array.Empty<double>();
             _freqLow = freqLow;
             _freqHi = freqHi;
@@ -100,7 +100,7 @@ namespace Spectr.Functions
             _filtered = FftSharp.Filter.LowPass(_filtered, _freq, _freqLow);
         }
 
-        public void ApplyHiLowpassFilter()
+        public void ApplyBandpassFilter()
         {
             _filtered = FftSharp.Filter.BandPass(_filtered, _freq, _freqHi, _freqLow);
         }
@@ -247,16 +247,15 @@ namespace Spectr.Functions
             Window window = new FftSharp.Windows.Rectangular();
             _spectrum = FFT.Magnitude(FFT.Forward(window.Apply(_filtered, false)));
 
-            var maximums = new List<SpectralComponent>();
-            const int filterIdx = MaxSpectrIdx;
-            for (var i = 1; i <= filterIdx; i++)
+            var extrema = new List<SpectralComponent>();
+            for (var i = 1; i <= MaxSpectrIdx; i++)
                 if (compareFunc(_spectrum[i], _spectrum[i + 1]) &&
                     compareFunc(_spectrum[i], _spectrum[i - 1]))
                 {
-                    maximums.Add(new SpectralComponent(i, _spectrum[i]));
+                    extrema.Add(new SpectralComponent(i, _spectrum[i]));
                 }
 
-            return maximums.ToArray();
+            return extrema.ToArray();
         }
 
         /// <summary>
@@ -264,9 +263,9 @@ namespace Spectr.Functions
         /// one standard deviation of the mean. An empty input gives 0.1; a single extremum leaves
         /// no spacings.
         /// </summary>
-        private static double CalcDifference(SpectralComponent[] spectr, out double dSkz)
+        private static double CalcDifference(SpectralComponent[] spectr, out double standardDeviation)
         {
-            dSkz = 0;
+            standardDeviation = 0;
             if (spectr.Length == 0)
             {
                 return 0.1;
@@ -284,7 +283,7 @@ namespace Spectr.Functions
             var deviation = diff.Sum(t => Pow(t - average, 2));
             deviation /= diff.Length;
             deviation = Sqrt(deviation);
-            dSkz = deviation;
+            standardDeviation = deviation;
             var extendFreqs = diff.Where(t => Abs(t - average) <= deviation).ToArray();
             average = CalculateAverage(extendFreqs);
             return average;
@@ -319,8 +318,7 @@ namespace Spectr.Functions
                 }
             }
 
-            var length = i - j;
-            return length;
+            return i - j;
         }
 
 
@@ -473,7 +471,7 @@ namespace Spectr.Functions
                 int idx;
                 try
                 {
-                    MakePortraitIntegerSignal(out iardPortrait, tdBegin, out idx);
+                    MakePortraitIntegralSignal(out iardPortrait, tdBegin, out idx);
                 }
                 catch (Exception e1)
                 {
@@ -484,29 +482,29 @@ namespace Spectr.Functions
 
                 // The fixed 2048 length assumes the source has at most 2048 samples beyond each
                 // portrait.
-                var outArray = new double[2048];
+                var filteredPseudoCorrelations = new double[2048];
                 for (var i = 0; i < _sourceArray.Length - ardPortrait.Length; i++)
-                    outArray[i] = PseudoCorrelation(_filtered, ardPortrait, i);
+                    filteredPseudoCorrelations[i] = PseudoCorrelation(_filtered, ardPortrait, i);
 
-                var intergalArray = new double[2048];
-
-                for (var i = 0; i < _sourceArray.Length - iardPortrait.Length; i++)
-                    intergalArray[i] = Correlation(_calcArray, iardPortrait, i);
-
-                var iIntergal = new double[2048];
+                var correlations = new double[2048];
 
                 for (var i = 0; i < _sourceArray.Length - iardPortrait.Length; i++)
-                    iIntergal[i] = PseudoCorrelation(_calcArray, iardPortrait, i);
+                    correlations[i] = Correlation(_calcArray, iardPortrait, i);
+
+                var pseudoCorrelations = new double[2048];
+
+                for (var i = 0; i < _sourceArray.Length - iardPortrait.Length; i++)
+                    pseudoCorrelations[i] = PseudoCorrelation(_calcArray, iardPortrait, i);
 
 
                 try
                 {
-                    len = CalculateLength(intergalArray, idx, len, td,
+                    len = CalculateLength(correlations, idx, len, td,
                         result, out var maxCorrelationIdx);
-                    _corrFinal = intergalArray[maxCorrelationIdx];
+                    _corrFinal = correlations[maxCorrelationIdx];
                     // Maps the correlation peak found on the integrated signal back onto the
                     // filtered-signal portrait axis.
-                    pseudoCorr = outArray[offsetPortrait + maxCorrelationIdx - idx];
+                    pseudoCorr = filteredPseudoCorrelations[offsetPortrait + maxCorrelationIdx - idx];
                 }
                 catch (IndexOutOfRangeException e1)
                 {
@@ -527,21 +525,21 @@ namespace Spectr.Functions
 
 
                 MakePortraitSignal(_filtered, out var ardPortrait, 0, out var offsetPortrait);
-                var intergalArray = new double[2048];
+                var correlations = new double[2048];
 
                 for (var i = 0; i < _sourceArray.Length - ardPortrait.Length; i++)
-                    intergalArray[i] = Correlation(_filtered, ardPortrait, i);
+                    correlations[i] = Correlation(_filtered, ardPortrait, i);
 
-                var iIntergal = new double[2048];
+                var pseudoCorrelations = new double[2048];
 
                 for (var i = 0; i < _sourceArray.Length - ardPortrait.Length; i++)
-                    iIntergal[i] = PseudoCorrelation(_filtered, ardPortrait, i);
+                    pseudoCorrelations[i] = PseudoCorrelation(_filtered, ardPortrait, i);
 
                 try
                 {
-                    len = CalculateLength(intergalArray, offsetPortrait, len, intLen, result, out var maxCorrelationIdx);
-                    _corrFinal = intergalArray[maxCorrelationIdx];
-                    pseudoCorr = iIntergal[maxCorrelationIdx];
+                    len = CalculateLength(correlations, offsetPortrait, len, intLen, result, out var maxCorrelationIdx);
+                    _corrFinal = correlations[maxCorrelationIdx];
+                    pseudoCorr = pseudoCorrelations[maxCorrelationIdx];
                 }
                 catch (IndexOutOfRangeException e)
                 {
@@ -550,9 +548,9 @@ namespace Spectr.Functions
                 }
             }
 
-            var params2 = FindFinalLengthParams(result);
-            _startFinalIdx = params2[0];
-            _stopFinalIdx = params2[1];
+            var finalLengthParams = FindFinalLengthParams(result);
+            _startFinalIdx = finalLengthParams[0];
+            _stopFinalIdx = finalLengthParams[1];
             return len;
         }
 
@@ -587,13 +585,13 @@ namespace Spectr.Functions
         /// Like MakePortraitSignal, but on the integrated signal. It uses a lower threshold and
         /// ends at the first non-positive sample, exclusive.
         /// </summary>
-        private void MakePortraitIntegerSignal(out double[] portrait, int startIdx, out int idxOffset)
+        private void MakePortraitIntegralSignal(out double[] portrait, int startIdx, out int idxOffset)
         {
             Integrate();
             var maxIdx = 0;
             var stopIdx = 0;
             for (var i = startIdx; i < _calcArray.Length; i++)
-                if (_calcArray[i] > IntegerSignalThreshold)
+                if (_calcArray[i] > IntegralSignalThreshold)
                 {
                     maxIdx = i;
                     break;

@@ -13,7 +13,7 @@ namespace Spectr.Functions
         /// </summary>
         /// <param name="signal">The signal.</param>
         /// <param name="result">The result.</param>
-        /// <param name="deltaT">The delta query.</param>
+        /// <param name="deltaT">The sampling interval.</param>
         public static void IntegrateSignal(double[] signal, double[] result, double deltaT)
         {
             // The integral uses the previous input sample (x[n-1]), not the current one, so
@@ -39,7 +39,7 @@ namespace Spectr.Functions
         /// </summary>
         /// <param name="signal">The signal.</param>
         /// <param name="result">The resilt.</param>
-        /// <param name="deltaT">The delta query.</param>
+        /// <param name="deltaT">The sampling interval.</param>
         public static void DifferentiateSignal(double[] signal, double[] result, double deltaT)
         {
             // The sample before the start is taken as 0, so result[0] equals signal[0] / deltaT.
@@ -200,12 +200,12 @@ namespace Spectr.Functions
         }
 
         /// <summary>
-        /// Counts to length.
+        /// Length to counts.
         /// </summary>
         /// <param name="length">The length [m].</param>
         /// <param name="velocity">The velocity [m\c].</param>
         /// <param name="freq">The sampling freq. [Hz].</param>
-        /// <returns>Length of the units.</returns>
+        /// <returns>Count of the units.</returns>
         public static int LengthToCount(double length, int velocity, double freq)
         {
             // This is the inverse of CountToLength, and the cast truncates toward zero. For
@@ -357,22 +357,22 @@ namespace Spectr.Functions
             double filtrHipassFreq)
         {
             var maCurr = new MathAnalyzer(signal, sampleRate, velocity, filtrLowpassFreq, filtrHipassFreq, invert);
-            double tracbarCurr = 0;
+            double ma = 0;
             if (expCoef)
             {
                 // The track bar value is taken in thousandths. When expCoef is off, the
                 // coefficient stays 0 but the length weighting call below still runs.
-                tracbarCurr = trackBar * 0.001;
+                ma = trackBar * 0.001;
             }
 
             // Weighting is applied before filtering. Reordering these steps changes the output,
             // because the filters then act on a differently weighted signal.
-            maCurr.MultiplyExpMaByLength(tdBegin, tdEnd, tracbarCurr, true);
+            maCurr.MultiplyExpMaByLength(tdBegin, tdEnd, ma, true);
 
             //  Filters.
             if (filtrLowpass & filtrHipass)
             {
-                maCurr.ApplyHiLowpassFilter();
+                maCurr.ApplyBandpassFilter();
             }
             else if (filtrLowpass)
             {
@@ -467,7 +467,7 @@ namespace Spectr.Functions
             //  Filters.
             if (filtrLowpass & filtrHipass)
             {
-                maCurr.ApplyHiLowpassFilter();
+                maCurr.ApplyBandpassFilter();
             }
             else if (filtrLowpass)
             {
@@ -501,10 +501,10 @@ namespace Spectr.Functions
             int res = -1;
 
             // The window idx ± nearArea is clamped to the bounds of the list.
-            var staetIdx = idx - nearArea;
-            if (staetIdx < 0)
+            var startIdx = idx - nearArea;
+            if (startIdx < 0)
             {
-                staetIdx = 0;
+                startIdx = 0;
             }
 
             var stopIdx = idx + nearArea;
@@ -513,7 +513,7 @@ namespace Spectr.Functions
                 stopIdx = entries.Count - 1;
             }
 
-            for (int i = staetIdx + 1; i < stopIdx; i++)
+            for (int i = startIdx + 1; i < stopIdx; i++)
             {
                 var prev = entries[i - 1].Y;
                 var curr = entries[i].Y;

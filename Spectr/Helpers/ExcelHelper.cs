@@ -32,7 +32,7 @@ namespace Spectr.Helpers
             }
 
             // Scales 16-bit samples by 256 so both depths share one range, e.g. 100 becomes 25600.
-            int coefmult = signalBitsPerSample == 16 ? 256 : 1;  // приводим к виду 32 бита.
+            int coefmult = signalBitsPerSample == 16 ? 256 : 1;
 
             // 1 сигнал
             if (signal1 != null)
@@ -60,16 +60,16 @@ namespace Spectr.Helpers
         /// Reads 2048 integer rows from columns A and B of the first sheet, saves them as a wav
         /// beside the source file and returns that file's path.
         /// </summary>
-        public static string ImportFromExcel(string targetFileName, PileHitMetadata metadata)
+        public static string ImportFromExcel(string excelFileName, PileHitMetadata metadata)
         {
-            using (var excelBook = new XLWorkbook(targetFileName))
+            using (var excelBook = new XLWorkbook(excelFileName))
             {
                 var ioSheet = excelBook.Worksheet(1);
 
 
                 // Name built before reading the cells, so a failed read may leave only the created
                 // directory.
-                string currSignalName = FormatCurrentSignalName(targetFileName);
+                string currSignalName = FormatCurrentSignalName(excelFileName);
                 ExportHelper.CreateFileDirIfNotExist(currSignalName);
 
 

@@ -131,11 +131,11 @@ namespace Spectr.Helpers
 
             // An unparseable name gives default DateTime, shown as 01.01.01 00:00:00 rather than
             // failing.
-            var DT = MiscHelper.SignalFileNameToDt(strDateTime).GetValueOrDefault();
-            var Date = DT.ToString("dd.MM.yy");
-            var Time = DT.ToString("HH:mm:ss");
+            var dateTime = MiscHelper.SignalFileNameToDt(strDateTime).GetValueOrDefault();
+            var date = dateTime.ToString("dd.MM.yy");
+            var time = dateTime.ToString("HH:mm:ss");
 
-            cell = new PdfPCell(new Phrase("  Дата  " + Date + ";  Время " + Time, rusFont))
+            cell = new PdfPCell(new Phrase("  Дата  " + date + ";  Время " + time, rusFont))
             {
                 Border = Rectangle.NO_BORDER,
                 PaddingBottom = DefaultPadding,
@@ -256,15 +256,15 @@ namespace Spectr.Helpers
             };
         }
 
-        private static void InsertImage(PdfPCell cell, Stream chartSignal, GraphType graph)
+        private static void InsertImage(PdfPCell cell, Stream chartImage, GraphType graph)
         {
-            if (chartSignal == null) return;
+            if (chartImage == null) return;
 
             Size imageSize = GetImageSize(graph);
             // The snapshot stream is handed over at its end; SkiaSharp decodes from the position.
-            chartSignal.Position = 0;
+            chartImage.Position = 0;
             // White replaces transparent pixels, so charts keep a white background.
-            var image = Image.GetInstance(SKBitmap.Decode(chartSignal), BaseColor.White);
+            var image = Image.GetInstance(SKBitmap.Decode(chartImage), BaseColor.White);
             image.Alignment = Element.ALIGN_CENTER;
             // Stretched to the box from GetImageSize whatever the bitmap's own aspect ratio.
             image.ScaleAbsolute(imageSize.Width, imageSize.Height);

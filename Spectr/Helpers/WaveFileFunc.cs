@@ -74,7 +74,7 @@ namespace Spectr.Helpers
             ushort bitsPerSample = header.BitsPerSample;
             data.SignalBitsPerSample = bitsPerSample;
 
-            var continueAddData = false;
+            var isTripleRecording = false;
             switch (data.NumOfChannels)
             {
                 case 1:
@@ -83,7 +83,7 @@ namespace Spectr.Helpers
                         switch (data.Length)
                         {
                             case 2048 * 3:
-                                continueAddData = true;
+                                isTripleRecording = true;
                                 break;
                             default:
 
@@ -106,7 +106,7 @@ namespace Spectr.Helpers
                         switch (data.Length)
                         {
                             case 2048 * 3:
-                                continueAddData = true;
+                                isTripleRecording = true;
                                 break;
                             default:
                                 data.Error = IpFuncLib.Helpers.LocalizationHelper.ResourceText("invalid_data_format");
@@ -117,7 +117,7 @@ namespace Spectr.Helpers
                     break;
             }
 
-            if (continueAddData)
+            if (isTripleRecording)
             {
                 // Triple recordings are split into three equal segments per channel, read at
                 // offsets 0, 1 and 2, and those of the second channel at 3, 4 and 5.
