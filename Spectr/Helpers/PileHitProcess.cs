@@ -109,8 +109,7 @@ namespace Spectr.Helpers
             var idxXMax = CalcMaxIndex(parameters, startNullIdx, result.Length);
 
             var resultData = fullSignalPoints.Take(idxXMax).Select(a => new Point3D(a));
-            var pointSource = new SignalPoints(resultData);
-            return pointSource;
+            return new SignalPoints(resultData);
         }
 
         /// <summary>
@@ -148,7 +147,7 @@ namespace Spectr.Helpers
                 maxY = MathExtensions.CeilingToSignificantDigits(maxYAll.Value);
 
             // The strip sits half of a 5% margin below the minimum; for a range of -10 to 10 that
-            // is 2 below, at -11.
+            // is 0.5 below, at -10.5.
             var diff = (maxY - minY) * 0.05;
             var yStart = minY - diff / 2;
 
@@ -197,16 +196,16 @@ namespace Spectr.Helpers
             tracingGraphs.Clear();
 
             var count = 1;
-            int idxMaxPrev = 0;
-            foreach (var pileHighData in sourceData.Take(maxChartsCount))
+            int idxStartFirst = 0;
+            foreach (var pileHitFolder in sourceData.Take(maxChartsCount))
             {
-                var data = pileHighData.DataForChannel(sensorSource);
+                var data = pileHitFolder.DataForChannel(sensorSource);
                 if (data == null)
                     continue;
 
                 // Each file may use a different bit depth, so the shared parameters are updated
                 // before converting that file to acceleration.
-                parameters.SignalBitsPerSample = pileHighData.HitData.SignalBitsPerSample;
+                parameters.SignalBitsPerSample = pileHitFolder.HitData.SignalBitsPerSample;
                 var signal = data.Copy();
 
                 var resultFindPile = MathUtils.CalculateAmplifierSignal(signal, false, false, false,
@@ -225,50 +224,50 @@ namespace Spectr.Helpers
                 var idxMax = CalcMaxIndex(parameters, idxStart, result.Length);
 
                 // Both limits start at zero, so every axis range always includes zero.
-                double accelMinMax = 0, accelMaxMax = 0;
+                double accelMin = 0, accelMax = 0;
                 List<Point3D> pointsGraph = new List<Point3D>();
                 for (int i = 0; i < idxMax; i++)
                 {
                     double accel = WaveFileFunc.ConvertFromAdcCodeToAcceleration(result[i], parameters);
 
                     MiscHelper.AddPoint(pointsGraph, GetXValueByAxisType(i, idxStart, parameters), accel);
-                    accelMinMax = Math.Min(accel, accelMinMax);
-                    accelMaxMax = Math.Max(accel, accelMaxMax);
+                    accelMin = Math.Min(accel, accelMin);
+                    accelMax = Math.Max(accel, accelMax);
                 }
 
                 vector.AddRange(pointsGraph);
 
                 if (count == 1)
                 {
-                    idxMaxPrev = idxStart;
+                    idxStartFirst = idxStart;
                 }
 
                 // A later start drops leading points; an earlier start prepends points spaced one
                 // sample back in depth, so all traces begin at the same start index.
-                if (idxStart > idxMaxPrev)
+                if (idxStart > idxStartFirst)
                 {
-                    for (int i = 0; i < idxStart - idxMaxPrev; i++)
+                    for (int i = 0; i < idxStart - idxStartFirst; i++)
                     {
                         vector.RemoveAt(0);
                     }
                 }
-                else if (idxStart < idxMaxPrev)
+                else if (idxStart < idxStartFirst)
                 {
                     // Depth covered by one sample on the way there and back; for 4000 velocity and
                     // 50000 Hz that is 0.04.
                     double distCorr = parameters.Velocity / (2.0 * parameters.SampleRate);
                     double xValue = vector[0].X;
-                    for (int i = 0; i < idxMaxPrev - idxStart; i++)
+                    for (int i = 0; i < idxStartFirst - idxStart; i++)
                     {
                         vector.Insert(0, new Point3D(xValue - (i + 1) * distCorr));
                     }
                 }
 
-                var tvgi = new TracingChartItem(count) { Data = vector };
-                tvgi.Axis.SetRange(accelMinMax, accelMaxMax);
-                tvgi.FilePath = pileHighData.FilePathShort;
+                var tracingItem = new TracingChartItem(count) { Data = vector };
+                tracingItem.Axis.SetRange(accelMin, accelMax);
+                tracingItem.FilePath = pileHitFolder.FilePathShort;
 
-                tracingGraphs.Add(tvgi);
+                tracingGraphs.Add(tracingItem);
                 count++;
             }
 
@@ -283,7 +282,7 @@ namespace Spectr.Helpers
         /// </summary>
         public static int CalcMaxIndex(PileHitGraphParams parameters, int startNullIdx, int signalLength)
         {
-            var zero = 0 - parameters.VelocityOnAxis(0, startNullIdx);
+            var zero = 0 - parameters.LengthOnAxis(0, startNullIdx);
             var tdEnd = parameters.TdEnd * 1.5;
 
             var idxMax = (int)(2.0 * (tdEnd - zero) * parameters.SampleRate / parameters.Velocity);
@@ -297,7 +296,7 @@ namespace Spectr.Helpers
             // Time axis is in microseconds from the start index; for 50000 Hz, 10 samples give
             // 200.
             return parameters.IsTimeAxis ? (targetIndex - startIndex) * 1_000_000.0 / parameters.SampleRate
-                : parameters.VelocityOnAxis(startIndex, targetIndex);
+                : parameters.LengthOnAxis(startIndex, targetIndex);
         }
 
         /// <summary>
@@ -314,12 +313,12 @@ namespace Spectr.Helpers
                 string line;
                 var idx = 0;
                 CultureInfo culture = new CultureInfo("en-US");
-                double[] intArray = new double[2048];
+                double[] samples = new double[2048];
                 while ((line = sr.ReadLine()) != null)
                 {
                     try
                     {
-                        intArray[idx] = Convert.ToSingle(line, culture);
+                        samples[idx] = Convert.ToSingle(line, culture);
                     }
                     catch (Exception)
                     {
@@ -332,7 +331,7 @@ namespace Spectr.Helpers
                         break;
                 }
 
-                data.DataChannel1 = intArray;
+                data.DataChannel1 = samples;
 
                 return true;
             }
@@ -383,25 +382,25 @@ namespace Spectr.Helpers
         public static int FindPileIdx(double[] signal)
         {
             var idxOfMax = MathUtils.FindIdxOfMax(signal);
-            var value = 0.5 * signal[idxOfMax];
+            var threshold = 0.5 * signal[idxOfMax];
 
-            var isFlag = false;
+            var inRun = false;
             double tmpMax = 0;
             int tmpArg = 0;
             for (int i = 0; i < idxOfMax; i++)
             {
-                if (!isFlag)
+                if (!inRun)
                 {
-                    if (signal[i] > value)
+                    if (signal[i] > threshold)
                     {
-                        isFlag = true;
+                        inRun = true;
                         tmpMax = signal[i];
                         tmpArg = i;
                     }
                 }
                 else
                 {
-                    if (!(signal[i] > value))
+                    if (!(signal[i] > threshold))
                         break;
 
                     if (signal[i] > tmpMax)

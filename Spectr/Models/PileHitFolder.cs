@@ -10,12 +10,12 @@ namespace Spectr.Models
 {
     public class PileHitFolder : INotifyPropertyChanged
     {
-        public PileHitFolder(FileSystemInfo fileName, PileHitData pileHitData)
+        public PileHitFolder(FileSystemInfo file, PileHitData pileHitData)
         {
             // FileName keeps only the last path segment; FilePathShort is built from the full
             // path.
-            FileName = fileName.Name;
-            FilePathShort = MiscHelper.GetShortPath(fileName.FullName);
+            FileName = file.Name;
+            FilePathShort = MiscHelper.GetShortPath(file.FullName);
             HitData = pileHitData;
         }
 
@@ -33,10 +33,9 @@ namespace Spectr.Models
         {
             if (HitData.DataChannel1 == null)
             {
-                var avgSignal = source == SignalSource.FirstSignal
+                return source == SignalSource.FirstSignal
                     ? MathUtils.CalculateAverage(HitData.DataSignal1, HitData.DataSignal2, HitData.DataSignal3)
                     : MathUtils.CalculateAverage(HitData.DataSecondSignal1, HitData.DataSecondSignal2, HitData.DataSecondSignal3);
-                return avgSignal;
             }
             return source == SignalSource.FirstSignal ? HitData.DataChannel1 : HitData.DataChannel2;
         }

@@ -208,7 +208,7 @@ namespace Spectr.Models
         /// <summary>
         /// Distance between two sample indices, worked out from Velocity and SampleRate.
         /// </summary>
-        public double VelocityOnAxis(int startIndex, int targetIndex)
+        public double LengthOnAxis(int startIndex, int targetIndex)
         {
             return Functions.MathUtils.CountToLength(startIndex, targetIndex, Velocity, SampleRate);
         }

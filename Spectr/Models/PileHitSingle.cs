@@ -222,14 +222,14 @@ namespace Spectr.Models
                 parameters.FinalMarker1 = 0;
                 // Markers run from zero to the span between the final start and stop indices,
                 // converted to the axis unit by velocity.
-                parameters.FinalMarker2 = parameters.VelocityOnAxis(startCheckOffset, stopCheckOffset);
+                parameters.FinalMarker2 = parameters.LengthOnAxis(startCheckOffset, stopCheckOffset);
                 startIdx = startCheckOffset;
                 double[] signalFiltered = mathAnalyzer.GetFinalSignal();
                 maxIdx = PileHitProcess.CalcMaxIndex(parameters, startIdx, signalFiltered.Length);
                 var pointList = new List<Point3D>();
                 for (var i = 0; i < maxIdx; i++)
                 {
-                    MiscHelper.AddPoint(pointList, parameters.VelocityOnAxis(startIdx, i),
+                    MiscHelper.AddPoint(pointList, parameters.LengthOnAxis(startIdx, i),
                         WaveFileFunc.ConvertFromAdcCodeToAcceleration(signalFiltered[i], parameters), null);
                 }
                 vList.AddRange(pointList);
@@ -258,10 +258,10 @@ namespace Spectr.Models
                         
                         for (var i = 0; i < maxIdx; i++)
                         {
-                            double temp = WaveFileFunc.ConvertFromAdcCodeToAcceleration(origSignal2[i], parameters);
-                            MiscHelper.AddPoint(pointList, PileHitProcess.GetXValueByAxisType(i, startIdx, parameters), temp, "Signal2Line");
-                            y2MinValue = Math.Min(temp, y2MinValue);
-                            y2MaxValue = Math.Max(temp, y2MaxValue);
+                            double val = WaveFileFunc.ConvertFromAdcCodeToAcceleration(origSignal2[i], parameters);
+                            MiscHelper.AddPoint(pointList, PileHitProcess.GetXValueByAxisType(i, startIdx, parameters), val, "Signal2Line");
+                            y2MinValue = Math.Min(val, y2MinValue);
+                            y2MaxValue = Math.Max(val, y2MaxValue);
                         }
                         y2Min = y2MinValue;
                         y2Max = y2MaxValue;
@@ -277,7 +277,7 @@ namespace Spectr.Models
                     }
                     for (int i = 0; i < maxIdx; i++)
                     {
-                        MiscHelper.AddPoint(pointList, parameters.VelocityOnAxis(startIdx, i),
+                        MiscHelper.AddPoint(pointList, parameters.LengthOnAxis(startIdx, i),
                             WaveFileFunc.ConvertFromAdcCodeToAcceleration(origSignal2[i], parameters), "Signal2Line");
                     }
                 }             

@@ -47,7 +47,7 @@ namespace Spectr.Models
 
         #endregion
 
-        #region property SignalPoints Data : Int16[]
+        #region property SignalPoints Data
 
         /// <summary> Данные трасс на графике </summary>
         public SignalPoints Data { get; set; } = new SignalPoints();
@@ -64,19 +64,19 @@ namespace Spectr.Models
 
         #region property string FilePath
 
-        private string mF;
+        private string _filePath;
 
         /// <summary> Путь к файлу </summary>
         public string FilePath
         {
-            get { return mF; }
+            get { return _filePath; }
 
             set
             {
                 // Skipping an equal value avoids raising both notifications again.
-                if (string.Equals(mF, value)) return;
+                if (string.Equals(_filePath, value)) return;
 
-                mF = value;
+                _filePath = value;
 
                 // MenuTitle is built from FilePath, so it is raised here too. Underscores are
                 // doubled so the WPF menu shows them as text rather than as access-key marks: Num

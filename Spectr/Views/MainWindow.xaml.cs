@@ -54,7 +54,7 @@ namespace Spectr.Views
     {
       // Serilog class logger
       Log.Logger = new LoggerConfiguration()
-        .WriteTo.File(@DefaultSettings.LogPath)
+        .WriteTo.File(DefaultSettings.LogPath)
         .CreateLogger();
 
       // Model is the DataContext set from XAML, so it can be used only after InitializeComponent.
@@ -108,9 +108,9 @@ namespace Spectr.Views
     private void ChangeChartsButton_Click(object sender, RoutedEventArgs e)
     {
       // Баг графиков, нужно всегда обновлять полноэкранный режим, иначе рисуется криво.
-      ScaleReset_Click1(null, null);
-      ScaleReset_Click2(null, null);
-      ScaleReset_Click3(null, null);
+      ScaleReset_Click(null, null);
+      SpectrBarScaleReset_Click(null, null);
+      SpectrLineScaleReset_Click(null, null);
 
       var labelYConverter = (LabelSignalYConverter)MainForm.Resources["LabelYConverter"];
       labelYConverter.KnownPoints = Model.KnownMarkerPoints;
@@ -220,7 +220,7 @@ namespace Spectr.Views
       if (_controlPress)
         return;
 
-      if (ContextMenu1.IsVisible)
+      if (MainChartContextMenu.IsVisible)
         return;
 
       var behavior = chart.Behaviors.OfType<TrackBallBehaviorSignal>().First();
@@ -338,10 +338,10 @@ namespace Spectr.Views
     // Удалить текущую
     private void DelSpectrBarPoint_Click(object sender, RoutedEventArgs e) => Model.RemoveSpectrBarCustomPoint(_deletedSpectrBarPoint);
 
-    private void ScaleReset_Click1(object sender, RoutedEventArgs e)
+    private void ScaleReset_Click(object sender, RoutedEventArgs e)
     {
       // A null sender gives no chart to find, so this does nothing. Calls from code reset only the
-      // charts behind ZoomBehaviors2 and ZoomBehaviors3.
+      // charts behind SpectrBarZoomBehavior and SpectrLineZoomBehavior.
       if (sender == null)
         return;
       
@@ -350,9 +350,9 @@ namespace Spectr.Views
       MiscHelper.ScaleReset(chart);
     }
 
-    private void ScaleReset_Click2(object sender, RoutedEventArgs e) => ZoomBehaviors2.Reset();
+    private void SpectrBarScaleReset_Click(object sender, RoutedEventArgs e) => SpectrBarZoomBehavior.Reset();
 
-    private void ScaleReset_Click3(object sender, RoutedEventArgs e) => ZoomBehaviors3.Reset();
+    private void SpectrLineScaleReset_Click(object sender, RoutedEventArgs e) => SpectrLineZoomBehavior.Reset();
 
     private static void SetDefaultZoomBehavior(SfChart chart)
     {
@@ -647,8 +647,7 @@ namespace Spectr.Views
     {
       // The chart's Tag holds a 1-based index into SeismicCharts.
       var idx = (int)_currentSeismicChart.Tag;
-      var minMax = Model.SeismicCharts[idx-1].Range;
-      return minMax;
+      return Model.SeismicCharts[idx-1].Range;
     }
 
     #endregion

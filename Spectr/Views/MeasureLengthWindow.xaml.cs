@@ -16,16 +16,16 @@ namespace Spectr.Views
             Owner = Application.Current.MainWindow;
             _callBack = callBack;
 
-            ListBox1.Items.Clear();
-            ListBox2.Items.Clear();
+            FirstPointList.Items.Clear();
+            SecondPointList.Items.Clear();
             foreach (var strPoint in mapDots.Values)
             {
-                ListBox1.Items.Add(strPoint);
-                ListBox2.Items.Add(strPoint);
+                FirstPointList.Items.Add(strPoint);
+                SecondPointList.Items.Add(strPoint);
             }
 
-            ListBox1.SelectedIndex = 0;
-            ListBox2.SelectedIndex = 1;
+            FirstPointList.SelectedIndex = 0;
+            SecondPointList.SelectedIndex = 1;
             UpdateMeasureLength();
         }
 
@@ -51,18 +51,18 @@ namespace Spectr.Views
 
         private void UpdateMeasureLength()
         {
-            var str1 = (string)ListBox1.SelectedItem;
-            var str2 = (string)ListBox2.SelectedItem;
+            var firstPoint = (string)FirstPointList.SelectedItem;
+            var secondPoint = (string)SecondPointList.SelectedItem;
             // Equal labels or a missing selection show "L = ?". Points are compared by text, so
             // two points with the same label count as one. For example, 12.5 and 4.25 give "L =
             // 8.25" plus the meter word.
-            TextLength.Text = str1 == str2 || str1 == null || str2 == null ? "L = ?" : "L = " + Math.Abs(CutLength(str1) - CutLength(str2)).ToString("f02") + LocalizationHelper.ResourceText("meter");
+            TextLength.Text = firstPoint == secondPoint || firstPoint == null || secondPoint == null ? "L = ?" : "L = " + Math.Abs(CutLength(firstPoint) - CutLength(secondPoint)).ToString("f02") + LocalizationHelper.ResourceText("meter");
         }
 
         /// <summary>
         /// Both list boxes use this handler.
         /// </summary>
-        private void ListBox1_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void PointList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             UpdateMeasureLength();
         }
