@@ -264,7 +264,7 @@ namespace Spectr.ViewModels {
         public Dictionary<int, string> KnownMarkerPoints { get; } = new Dictionary<int, string>();
 
         private void InitGraphViewModel() {
-            CmdMeasureLength = new RelayCommand(PerformCmdGetMeasureLength);
+            CmdMeasureLength = new RelayCommand(PerformCmdMeasureLength);
             CmdDeleteAllDots = new RelayCommand(PerformCmdDeleteAllDots);
             CmdChangeScale = new RelayCommand(PerformCmdChangeScale);
             IsGraph1Visible = true;
@@ -461,9 +461,8 @@ namespace Spectr.ViewModels {
             }
         }
 
-        private void PerformCmdGetMeasureLength() {
-            var wndDialog = new MeasureLengthWindow(KnownMarkerPoints, CommentClick);
-            wndDialog.ShowDialog();
+        private void PerformCmdMeasureLength() {
+            new MeasureLengthWindow(KnownMarkerPoints, CommentClick).ShowDialog();
         }
 
         private void PerformCmdDeleteAllDots() {
@@ -623,8 +622,7 @@ namespace Spectr.ViewModels {
                     switch (oldMarkerPoint.LineSeriesName) {
                         case "DataLine1":
                             foreach (var dataLine1Point in DataLine1) {
-                                var newPosition = dataLine1Point.X;
-                                if (newPosition.Equals(oldMarkerPoint.X)) {
+                                if (dataLine1Point.X.Equals(oldMarkerPoint.X)) {
                                     oldMarkerPoint.SetY(dataLine1Point.Y);
                                 }
                             }
@@ -632,8 +630,7 @@ namespace Spectr.ViewModels {
                             break;
                         case "DataLine2":
                             foreach (var dataLine2Point in DataLine2) {
-                                var newPosition2 = dataLine2Point.X;
-                                if (newPosition2.Equals(oldMarkerPoint.X)) {
+                                if (dataLine2Point.X.Equals(oldMarkerPoint.X)) {
                                     oldMarkerPoint.SetY(dataLine2Point.Y);
                                 }
                             }
@@ -693,8 +690,8 @@ namespace Spectr.ViewModels {
             SpectrBarMarkerPoints.Clear();
             SpectrLineMarkerPoints.Clear();
             ResetPointNum();
-            foreach (var k in _soilGraphs) {
-                k.Clear();
+            foreach (var soilGraph in _soilGraphs) {
+                soilGraph.Clear();
             }
         }
 
@@ -779,7 +776,7 @@ namespace Spectr.ViewModels {
             // 46875 ≈ 21.33. On the length axis it is Velocity / 2 / SampleRate, e.g. 3800 / 2 /
             // 46875 ≈ 0.0405 per sample. The velocity is halved because the wave travels down and
             // back.
-            var secondNullIndex = graphParams.IsTimeAxis ? 1000000.0 / graphParams.SampleRate : graphParams.Velocity / 2.0 / graphParams.SampleRate;
+            var xPerSample = graphParams.IsTimeAxis ? 1000000.0 / graphParams.SampleRate : graphParams.Velocity / 2.0 / graphParams.SampleRate;
 
             // minCount tracks the shortest selected signal, so the averaged line stops where that
             // file ends. maxAverage and minAverage stay in ADC codes until they are converted
@@ -824,7 +821,7 @@ namespace Spectr.ViewModels {
                 // Points are converted in place only after the min and max above are taken,
                 // because those are compared in ADC codes.
                 foreach (var point3D in points) {
-                    point3D.SetX(point3D.X * secondNullIndex);
+                    point3D.SetX(point3D.X * xPerSample);
                     point3D.SetY(WaveFileFunc.ConvertFromAdcCodeToAcceleration(point3D.Y, graphParams));
                 }
 
@@ -842,7 +839,7 @@ namespace Spectr.ViewModels {
                 var val = WaveFileFunc.ConvertFromAdcCodeToAcceleration(item.Value / selected, graphParams);
                 frqAverage.Add(new Point2D(item.Key, val));
                 if (idx < minCount) {
-                    accAverage.AddPoint(item.Key * secondNullIndex, val);
+                    accAverage.AddPoint(item.Key * xPerSample, val);
                 }
 
                 idx++;
@@ -881,11 +878,11 @@ namespace Spectr.ViewModels {
             var yMax = parameters.TdEnd * 1.5;
             var spectrSignal = new SignalPoints();
             for (var i = 1; i < count; i++) {
-                var takt = parameters.Velocity / (2.0 * FftSharp.FFT.FrequencyResolution(avgSpectr.Length, parameters.SampleRate) * i);
-                if (takt <= yMax) {
+                var length = parameters.Velocity / (2.0 * FftSharp.FFT.FrequencyResolution(avgSpectr.Length, parameters.SampleRate) * i);
+                if (length <= yMax) {
                     // Scales the spectrum so its peak reaches the signal peak: with maxYAll 2 and
                     // maxSpectr 8, every value is multiplied by 0.25.
-                    spectrSignal.AddPoint(takt, avgSpectr[i] * maxYAll / maxSpectr);
+                    spectrSignal.AddPoint(length, avgSpectr[i] * maxYAll / maxSpectr);
                 }
             }
 
@@ -983,19 +980,19 @@ namespace Spectr.ViewModels {
             double[] srcSignal = averages.Select(a => WaveFileFunc.ConvertFromAdcCodeToAcceleration(a.Y, parameters))
                                         .ToArray();
             double[] avgSpectr;
-            bool gSpectr;
+            bool isSpectrCalculated;
             // With the integrator on, the signal is differentiated with step 1 / SampleRate before
             // the spectrum is taken.
             if (parameters.IsIntegrator) {
                 var derivative = new double[srcSignal.Length];
                 MathUtils.DifferentiateSignal(srcSignal, derivative, 1.0 / parameters.SampleRate);
-                gSpectr = MathUtils.CalculateAmplifierSpectr(derivative, out avgSpectr, parameters);
+                isSpectrCalculated = MathUtils.CalculateAmplifierSpectr(derivative, out avgSpectr, parameters);
             }
             else {
-                gSpectr = MathUtils.CalculateAmplifierSpectr(srcSignal, out avgSpectr, parameters);
+                isSpectrCalculated = MathUtils.CalculateAmplifierSpectr(srcSignal, out avgSpectr, parameters);
             }
 
-            if (!gSpectr) {
+            if (!isSpectrCalculated) {
                 MessageBox.Show("Ошибка расчета CAS2");
                 return Array.Empty<double>();
             }
@@ -2164,8 +2161,7 @@ namespace Spectr.ViewModels {
                     // Each device is connected only long enough to list its directories.
                     device.Connect();
                     var directories = GetDeviceDirectories(device);
-                    var newDevice = new MediaDeviceItem(device, directories);
-                    result.Add(newDevice);
+                    result.Add(new MediaDeviceItem(device, directories));
                     device.Disconnect();
                 }
 
@@ -2341,9 +2337,9 @@ namespace Spectr.ViewModels {
                     // The importer receives a metadata snapshot of the current object, pile and
                     // hit fields, and returns the file to open. A FormatException gets a fixed
                     // message; any other exception is logged and shown with its own text.
-                    var pileHit = new PileHitMetadata();
-                    FillSnapshotMetadata(pileHit);
-                    var fileName = ExcelHelper.ImportFromExcel(openFileDialog.FileName, pileHit);
+                    var metadata = new PileHitMetadata();
+                    FillSnapshotMetadata(metadata);
+                    var fileName = ExcelHelper.ImportFromExcel(openFileDialog.FileName, metadata);
                     // OpenFile updates bound properties, so it is posted through the dispatcher.
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OpenFile(fileName));
                 }
@@ -2679,11 +2675,10 @@ namespace Spectr.ViewModels {
             return Path.Combine(reportsAppPath, metadata.ObjectName ?? string.Empty, metadata.PileNum ?? string.Empty);
         }
 
-        private string FormCurrentReportName(PileHitMetadata extParams, string strReportsAppPath) {
+        private string FormCurrentReportName(PileHitMetadata extParams, string reportDir) {
             var metadata = _currentPileHit.Metadata ?? extParams;
-            string reportName = Path.Combine(strReportsAppPath, metadata.HitNum + "_Report_" +
-                                                                StringUtils.ToСontinuousString(DateTime.Now) + ".pdf");
-            return reportName;
+            return Path.Combine(reportDir, metadata.HitNum + "_Report_" +
+                                           StringUtils.ToСontinuousString(DateTime.Now) + ".pdf");
         }
 
         /// <summary>
@@ -2738,7 +2733,7 @@ namespace Spectr.ViewModels {
                             () => {
                                 // Only an explicit false counts as cancel, as sent by the Escape
                                 // handling; any other result saves.
-                                if ((DialogResultArgs.Parameter is bool parameter1) && !parameter1) {
+                                if ((DialogResultArgs.Parameter is bool confirmed) && !confirmed) {
                                     return;
                                 }
 
@@ -2876,10 +2871,9 @@ namespace Spectr.ViewModels {
                                                                 };
             // FileShare.ReadWrite lets the log be read while the logger still has it open for
             // writing.
-            var attachment = new Attachment(
-                                            new FileStream(DefaultSettings.LogPath, FileMode.Open, FileAccess.Read,
-                                                           FileShare.ReadWrite), "Log.txt");
-            message.Attachments.Add(attachment);
+            message.Attachments.Add(new Attachment(
+                                                   new FileStream(DefaultSettings.LogPath, FileMode.Open, FileAccess.Read,
+                                                                  FileShare.ReadWrite), "Log.txt"));
             smtpClient.Send(message);
         }
 
@@ -2890,7 +2884,7 @@ namespace Spectr.ViewModels {
         private void InitModeViewModel() {
             CmdInvertSignal = new RelayCommand(PerformCmdInvertSignal);
             CmdChangeMode = new RelayCommand(ChangeMode);
-            CmdChangeSignalSource = new RelayCommand<SignalSource>(PerformCmdChangeSignalSources);
+            CmdChangeSignalSource = new RelayCommand<SignalSource>(PerformCmdChangeSignalSource);
             CmdSpectrumLength = new RelayCommand(() => IsSpectrumLength = !IsSpectrumLength);
             CmdSpectrumVisibility = new RelayCommand(PerformCmdSpectrumVisibility);
             CmdChangeAverageMode = new RelayCommand(PerformCmdChangeAverageMode);
@@ -3059,7 +3053,7 @@ namespace Spectr.ViewModels {
             get { return !IsManual && IsFileOpened; }
         }
 
-        private bool _hand = true;
+        private bool _isManual = true;
 
         private bool _hasTwoChannels;
 
@@ -3191,7 +3185,7 @@ namespace Spectr.ViewModels {
         /// <summary>
         /// Ignored for single-channel files.
         /// </summary>
-        private void PerformCmdChangeSignalSources(SignalSource param) {
+        private void PerformCmdChangeSignalSource(SignalSource param) {
             if (!HasTwoChannels) {
                 return;
             }
@@ -3270,13 +3264,13 @@ namespace Spectr.ViewModels {
         /// and IsControlsEnabled are derived from it.
         /// </summary>
         public bool IsManual {
-            get => _hand;
+            get => _isManual;
             set {
-                if (_hand == value) {
+                if (_isManual == value) {
                     return;
                 }
 
-                _hand = value;
+                _isManual = value;
                 NotifyPropertyChanged("IsAuto");
                 NotifyPropertyChanged("IsLengthMeasured");
                 NotifyPropertyChanged("IsControlsEnabled");
