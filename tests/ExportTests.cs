@@ -104,9 +104,9 @@ namespace Spectr.Tests
         public void ReportPdfIsWritten()
         {
             // The report reads %SystemRoot%\Fonts\Arial.ttf; on Linux that whole path is one file name.
-            var fonts = TestFiles.NewFolder();
-            File.Copy("/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf", fonts + @"\Fonts\Arial.ttf");
-            Environment.SetEnvironmentVariable("SystemRoot", fonts);
+            var systemRoot = TestFiles.NewFolder();
+            File.Copy("/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf", systemRoot + @"\Fonts\Arial.ttf");
+            Environment.SetEnvironmentVariable("SystemRoot", systemRoot);
             var hit = TestFiles.Open(TestFiles.Wav(TestFiles.NewFolder(), "hit_20240506070809.wav", TestFiles.Signal(900)));
             var report = Path.Combine(TestFiles.NewFolder(), "Reports", "3_Report.pdf");
             var graphParams = PileHitGraphParams.Builder().Velocity(3800).TrackBar(5).IsFiltrLowpass(true).MakeGraphParams();
