@@ -2677,8 +2677,8 @@ namespace Spectr.ViewModels {
 
         private string FormCurrentReportName(PileHitMetadata extParams, string reportDir) {
             var metadata = _currentPileHit.Metadata ?? extParams;
-            return Path.Combine(reportDir, metadata.HitNum + "_Report_" +
-                                           StringUtils.ToСontinuousString(DateTime.Now) + ".pdf");
+            return Path.Combine(reportDir, metadata.HitNum + "_" + PileHitProcess.ReportFileNamePrefix +
+                                           StringUtils.ToСontinuousString(DateTime.Now) + PileHitProcess.FileExtPdf);
         }
 
         /// <summary>
